@@ -1,0 +1,9 @@
+using IDEA.TestExecutive.DB;
+
+namespace IDEA.TestExecutive.Core.Interfaces
+{
+    public interface ILastScriptService
+    {
+        Script GetLastScript();
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace IDEA.TestExecutive.Core.Interfaces
+{
+    public interface IScriptSearcherModel
+    {
+        IEnumerable<string> GetColumnNames();
+        string GetColumnData(string columnName);
+    }
+}
