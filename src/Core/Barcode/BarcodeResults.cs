@@ -20,5 +20,6 @@ public enum BarcodeResult
     Cancelled,
     ColumnNotFound,
     BarcodeEmpty,
-    DbContextError
+    DbContextError,
+    Undefined
 }

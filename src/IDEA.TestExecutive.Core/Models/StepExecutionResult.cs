@@ -1,4 +1,3 @@
-using IDEA.CommonModels.EventArgs;
 using IDEA.Extensions;
 using IDEA.TestExecutive.Core.Services;
 using System;

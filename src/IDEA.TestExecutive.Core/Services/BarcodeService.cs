@@ -3,6 +3,7 @@ using IDEA.Hardware.Services;
 using IDEA.Hardware.Services.Interfaces;
 using IDEA.TestExecutive.Core.Barcode;
 using IDEA.TestExecutive.Core.Interfaces;
+using IDEA.TestExecutive.DB.Interfaces;
 using IDEA.TestExecutive.DB.Models;
 using IDEA.TestExecutive.DB.Services;
 using Serilog;
@@ -284,7 +285,7 @@ public class BarcodeService : IBarcodeService
         }
         //
         var searchResult = SearchScript(columnName, rawBarcode, partNumber, isModelChange: false);
-        if (searchResult.BarcodeResult != BarcodeResult.Undefined)
+        if (searchResult.BarcodeResult != BarcodeResult.ValidModel)
         {
             Log.Warning("Invalid model read: '{Barcode}. Barcode Result: {Result}", partNumber, searchResult.BarcodeResult);
             return false;
