@@ -70,7 +70,7 @@ public class CanFactoryTests
             Parameter("PID", "F1 90"), Parameter("BytePosition", "10"),
             Parameter("Data From", "VIN"), Parameter("VariablePosition", "4"), Parameter("Variable Size", "2"), Parameter("Variable Offset", "1")), "TX", _variables);
 
-        Assert.Equal("010203042233070809 0AF190".Replace(" ", ""), Hex(frame.Data));
+        Assert.Equal("0102030422330708090AF190", Hex(frame.Data));
         Assert.Equal((3, true, 100, 300, 12), ((int)frame.Slot, frame.IsPeriodic, frame.Period, frame.Timeout, frame.DLC));
     }
 

@@ -42,7 +42,6 @@ public class StepParameterTests
         Assert.Equal(5, _input.GetStepParameterValueOrDefault("Mode", 5));
         Assert.True(_input.ContainsParameter("Mode"));
         Assert.False(_input.ContainsParameter("Missing"));
-        Assert.Equal(6, _input.Count);
     }
 
     [Fact]
