@@ -98,16 +98,18 @@ namespace IDEA.Hardware.Protocols
         public static CanStackFrame CreateCanStackFrames(byte[] pattern, int id, int timeout, int canVersion)
         {
             var stack = new CanStackFrame();
+            void AddFrame(byte[] data) => stack.Frames.Add(new CanFrame { Data = data, DLC = FrameSize, CustomDLC = FrameSize, ID = id, Timeout = timeout });
+
             var first = new byte[FrameSize];
             Array.Copy(pattern, first, Math.Min(FrameSize, pattern.Length));
-            stack.Frames.Add(new CanFrame { Data = first, DLC = FrameSize, CustomDLC = FrameSize, ID = id, Timeout = timeout });
+            AddFrame(first);
 
             for (int offset = FrameSize, sequence = 1; offset < pattern.Length; offset += ConsecutiveDataSize, sequence++)
             {
                 var data = new byte[FrameSize];
                 data[0] = (byte)(ConsecutiveFrameByte | (sequence & 0x0F));
                 Array.Copy(pattern, offset, data, 1, Math.Min(ConsecutiveDataSize, pattern.Length - offset));
-                stack.Frames.Add(new CanFrame { Data = data, DLC = FrameSize, CustomDLC = FrameSize, ID = id, Timeout = timeout });
+                AddFrame(data);
             }
             return stack;
         }
