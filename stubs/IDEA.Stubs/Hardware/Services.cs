@@ -1,6 +1,5 @@
 // Stand-in for IDEA.Hardware.Services, the maker's device services (not available here), with a stand-in
 // barcode scanner service that reads each barcode as one line of text (standard input by default).
-using IDEA.CommonModels.Interfaces;
 using IDEA.Hardware.Devices;
 using IDEA.Hardware.Services.Interfaces;
 
