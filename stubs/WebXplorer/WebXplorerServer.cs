@@ -56,10 +56,11 @@ public sealed class WebXplorerServer : IDisposable
 
     private void Answer(HttpListenerContext context)
     {
-        using var response = context.Response;
+        var response = context.Response;
         if (context.Request.HttpMethod != "POST" || context.Request.Url?.AbsolutePath != _route)
         {
             response.StatusCode = (int)HttpStatusCode.NotFound;
+            response.Close();
             return;
         }
 
@@ -70,6 +71,7 @@ public sealed class WebXplorerServer : IDisposable
         var body = Encoding.UTF8.GetBytes(answer);
         response.ContentType = "text/plain";
         response.OutputStream.Write(body);
+        response.Close();
     }
 
     private string? GetLastResult(string? serial)
