@@ -37,6 +37,14 @@ public class BarcodeServiceTests
     }
 
     [Fact]
+    public async Task TheLoadedModelsKanbanIsAKanban()
+    {
+        var result = await ReadInjected(ServiceLoadedWith("ModelA"), "KB-1001");
+
+        Assert.Equal((BarcodeResult.IsKanban, "ModelA"), (result.BarcodeResult, result.Script.Name));
+    }
+
+    [Fact]
     public async Task ALineReadByTheScannerIsChecked()
     {
         var service = ServiceLoadedWith("ModelA", new StringReader("S/N 77 PN-1001\n"));

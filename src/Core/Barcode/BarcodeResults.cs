@@ -20,6 +20,5 @@ public enum BarcodeResult
     Cancelled,
     ColumnNotFound,
     BarcodeEmpty,
-    DbContextError,
-    Undefined
+    DbContextError
 }

@@ -219,7 +219,7 @@ public class BarcodeService : IBarcodeService
             var kanbanRegexPattern = GetKanbanRegexPattern(barcodeSettings, explicitKanbanRegexPattern);
             var kanbanDecResult = RetrieveModelFromRead(_kanbanColumnName, kanbanRegexPattern, rawScan);
             if ((kanbanDecResult.BarcodeResult == BarcodeResult.ChangeModel) ||
-                (kanbanDecResult.BarcodeResult == BarcodeResult.Undefined)) //Use a part number from Kanban
+                (kanbanDecResult.BarcodeResult == BarcodeResult.ValidModel)) //Use a part number from Kanban
             {
                 kanbanDecResult.BarcodeResult = BarcodeResult.IsKanban;
                 Log.Information("Changing model with Kanban...");
