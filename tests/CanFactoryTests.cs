@@ -115,6 +115,11 @@ public class CanFactoryTests
         Assert.False(failed.Result);
         Assert.Contains("Exp: 06 50 03 00", failed.Details);
         Assert.False(CanMessageFactory.ValidateReceivedCanFrame(new CanStackFrame(), input, _variables).Result);
+
+        var spreadMask = Input(Parameter("RX Pattern", null, ("ID", "07E8"), ("Pattern", "06 00 03"), ("Mask", "FF 00 0F")));
+        bool Validate(byte[] data) => CanMessageFactory.ValidateReceivedCanFrame(CanStackFrame.CreateCanStackFrames(data, 0x7E8, 300, 1), spreadMask, _variables).Result;
+        Assert.True(Validate([0x06, 0x77, 0xF3, 0, 0, 0, 0, 0]));
+        Assert.False(Validate([0x06, 0x00, 0x04, 0, 0, 0, 0, 0]));
     }
 
     [Fact]
@@ -125,7 +130,7 @@ public class CanFactoryTests
 
         var expected = CanMessageFactory.CreateExpectedFrame(input, new CanFrame { Data = [0x06, 0x50, 0x03, 0x12], ID = 0x7E8, Slot = 2 });
 
-        Assert.Equal(("0600031200000000", 3, 0x7E8, (byte)2), (Hex(expected.Data), expected.DLC, expected.ID, expected.Slot));
+        Assert.Equal(("0600031200000000", 4, 0x7E8, (byte)2), (Hex(expected.Data), expected.DLC, expected.ID, expected.Slot));
         Assert.Throws<InvalidOperationException>(() => CanMessageFactory.SaveToVariable(CanStackFrame.CreateCanStackFrames(Bytes(16), 1, 1, 1), input, _variables));
         Assert.Throws<InvalidOperationException>(() => CanMessageFactory.SaveToVariable(new CanFrame(), input, _variables));
     }

@@ -155,7 +155,7 @@ namespace IDEA.TestExecutive.Core.Factories
             expectedFrame.DLC = 0;
             for (int i = 0; i < mask.Length; i++)
             {
-                if (mask[i] == 0xFF) expectedFrame.DLC++;
+                if (mask[i] != 0) expectedFrame.DLC = i + 1;
                 expectedFrame.Data[i] &= mask[i];
             }
 
@@ -414,7 +414,7 @@ namespace IDEA.TestExecutive.Core.Factories
 
             if (expected != null)
             {
-                if (ArrayUtilities.CompareBuffers(expected.Data, 0, (standardFrame as CanFrame).Data, 0, expected.DLC) != 0)
+                if (ArrayUtilities.CompareBuffers(expected.Data, 0, CreateExpectedFrame(parameterList, standardFrame as CanFrame).Data, 0, expected.DLC) != 0)
                 {
                     message.Append("Exp: ");
                     message.Append(ArrayUtilities.ByteArrayToHexString((standardFrame as CanFrame).Data));
