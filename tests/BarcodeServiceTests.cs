@@ -3,6 +3,7 @@ using IDEA.Hardware.Services;
 using IDEA.TestExecutive.Core.Barcode;
 using IDEA.TestExecutive.Core.Models;
 using IDEA.TestExecutive.Core.Services;
+using IDEA.TestExecutive.DB.Services;
 
 namespace IDEA.TestExecutive.Core.Tests;
 
@@ -77,6 +78,11 @@ public class BarcodeServiceTests
         Assert.Equal(BarcodeResult.ColumnNotFound, (await ReadInjected(ServiceLoadedWith("ModelA"), "PN-1001",
             new BarcodeConfigurations(true, true, partNumberColName: "Nope"))).BarcodeResult);
         await Assert.ThrowsAsync<InvalidOperationException>(() => ReadInjected(ServiceLoadedWith("ModelA"), "PN-1001", new BarcodeConfigurations(false, false)));
+
+        var service = ServiceLoadedWith("ModelA");
+        using (var database = new TEDatabaseService())
+            database.Database.EnsureDeleted();
+        Assert.Equal(BarcodeResult.TableNotFound, (await ReadInjected(service, "PN-1001", _changeOnPartNumber)).BarcodeResult);
     }
 
     [Fact]

@@ -137,12 +137,15 @@ public class BarcodeService : IBarcodeService
             return ScanResultFactory(BarcodeResult.ScannerNotConnected);
         }
 
-        if (scannerSvc.GetReadingState())
+        lock (scannerSvc)
         {
-            return ScanResultFactory(BarcodeResult.Reading);
+            if (scannerSvc.GetReadingState())
+            {
+                return ScanResultFactory(BarcodeResult.Reading);
+            }
+            //
+            scannerSvc.SetReadingState(true);
         }
-        //
-        scannerSvc.SetReadingState(true);
 
         var barcode = string.Empty;
         try
@@ -156,6 +159,7 @@ public class BarcodeService : IBarcodeService
         catch (TimeoutException ex)
         {
             Log.Error(ex, "Barcode read timeout");
+            scannerSvc.TurnOffScanner(idx);
             return ScanResultFactory(BarcodeResult.TimedOut);
         }
         catch (OperationCanceledException)
@@ -207,7 +211,7 @@ public class BarcodeService : IBarcodeService
             throw new InvalidOperationException("Select a Change Model On Kanban/Part Number to continue");
 
         //PartNumber validation:
-        if (IsModelValid(rawScan, out var partNumber, colName))
+        if (IsModelValid(rawScan, out var partNumber, colName, options.PartNumberRegexPatternName))
         {
             return ScanResultFactory(BarcodeResult.ValidModel, LoadedScript, rawScan, partNumber!);
         }
@@ -266,7 +270,7 @@ public class BarcodeService : IBarcodeService
     /// <param name="partNumber"></param>
     /// <param name="columnName"></param>
     /// <returns></returns>
-    private bool IsModelValid( string rawBarcode, out string? partNumber, string columnName = "PartNumber")
+    private bool IsModelValid( string rawBarcode, out string? partNumber, string columnName = "PartNumber", string explicitRegexName = "")
     {
         partNumber = null;
         var barcodeSettings = Settings.Manager.SettingsManager.Instance.BarcodeSettings;
@@ -275,7 +279,7 @@ public class BarcodeService : IBarcodeService
             Log.Error("Barcode settings not found.");
             return false;
         }
-        var regexPattern = GetPartNumberRegexPattern(barcodeSettings);
+        var regexPattern = GetPartNumberRegexPattern(barcodeSettings, explicitRegexName);
         //
         partNumber = Regex.Match(rawBarcode, regexPattern).Value;
         if (string.IsNullOrEmpty(partNumber))
@@ -442,8 +446,17 @@ public class BarcodeService : IBarcodeService
         _explicitContextManager?.TryGenerateNewContext();
         //
         var context = _explicitContextManager?.Context ?? new TEDatabaseService();
-        var modelParamsTable = context.GetModelParameterTable();
-        context.LoadTable(modelParamsTable.Id);
+        try
+        {
+            var modelParamsTable = context.GetModelParameterTable();
+            if (modelParamsTable != null)
+                context.LoadTable(modelParamsTable.Id);
+        }
+        catch
+        {
+            context.Dispose();
+            throw;
+        }
         return context;
     }
     //
