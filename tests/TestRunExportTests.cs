@@ -79,6 +79,7 @@ public class TestRunExportTests : IDisposable
         Assert.Equal("CanRequest", step.GetProperty("Method").GetString());
         Assert.Equal("F", step.GetProperty("Result").GetString());
         Assert.Equal("12.3457", step.GetProperty("Duration").GetString());
+        Assert.Empty(new JsonTestRun(_testRun, "ModelA", null!).StepResults);
     }
 
     [Fact]

@@ -41,6 +41,8 @@ public class TestServiceProviderTests
         Assert.Single(_provider.GetServiceEnumerable());
         Assert.Null(_provider.GetFirstAssignableService<Owl>());
         Assert.Throws<InvalidOperationException>(() => _provider.GetRegisteredService<IScannerService>());
+        _provider.AddOrReplaceService<IScannerService>(_scanners);
+        Assert.Same(_scanners, _provider.GetRegisteredService<IScannerService>());
         Assert.Throws<ArgumentNullException>(() => _provider.AddOrReplaceService<ScannerService>(null!));
     }
 

@@ -139,7 +139,7 @@ public class WebXplorerQueryHelper : IWebXplorerQueryHelper
     /// <param name="serialCode">The barcode/serial to query.</param>
     /// <returns>The formed request content to be sent as a Http request.</returns>
     private static StringContent GenerateRequestContent(string serialCode)
-        => new($"{_barcodeHttpAttributeName}={serialCode}", Encoding.UTF8, "application/x-www-form-urlencoded");
+        => new($"{_barcodeHttpAttributeName}={Uri.EscapeDataString(serialCode)}", Encoding.UTF8, "application/x-www-form-urlencoded");
 
     /// <summary>
     /// Gets the 'result' from the query response.

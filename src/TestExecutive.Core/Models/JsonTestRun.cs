@@ -41,7 +41,7 @@ namespace IDEA.TestExecutive.Core.Models
 
         public JsonTestRun(TestRun testRun, string modelName, FilteredStepResultCollection stepResultsData) : base(testRun, modelName)
         {
-            this.ResultsType = stepResultsData.ResultType;           
+            this.ResultsType = stepResultsData?.ResultType ?? StepResultType.Unknown;           
 
             if(stepResultsData?.Collection is not null && stepResultsData.Collection.Count > 0)
             {

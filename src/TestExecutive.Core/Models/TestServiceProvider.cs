@@ -24,7 +24,7 @@ namespace IDEA.TestExecutive.Core.Models
                 throw new ArgumentNullException(nameof(service));
             }
 
-            this._servicesDictionary.AddOrReplace(service.GetType(), service);
+            this._servicesDictionary.AddOrReplace(typeof(TService), service);
         }
 
         public TService GetRegisteredService<TService>() where TService : class

@@ -43,7 +43,7 @@ namespace IDEA.TestExecutive.Core.Models
 
         public XmlTestRun(TestRun testRun, String model, FilteredStepResultCollection stepResultsData) : base(testRun,model)
         {
-            this.ResultsType = stepResultsData.ResultType;
+            this.ResultsType = stepResultsData?.ResultType ?? StepResultType.Unknown;
 
             if(stepResultsData?.Collection is not null && stepResultsData.Collection.Count > 0)
             {
