@@ -119,7 +119,7 @@ namespace IDEA.TestExecutive.Core.Factories
             var expectedValue = GetMessagePattern(pattern);
             var mask = GetMessageMask(pattern);
             byte bitmask = 0;
-            for (var i = 0; i < mask.Length && i < 8; i++)
+            for (var i = 0; i < mask.Length && i < CANFrameSize; i++)
                 if (mask[i] == 0xFF)
                     bitmask |= (byte)(1 << i);
             if (expectedValue.Length != CANFrameSize)
@@ -193,7 +193,7 @@ namespace IDEA.TestExecutive.Core.Factories
             {
                 Array.ConstrainedCopy(stack.Frames[i].Data, offset, data, 0, dataCount);
                 consolidatedData.AddRange(data);
-                dataCount = CANFrameSize - 1;
+                dataCount = CANFrameTPDataAreaSize;
                 offset = 1;
                 data = new byte[dataCount];
             }
@@ -253,11 +253,11 @@ namespace IDEA.TestExecutive.Core.Factories
 
                 int frameToFill = 0;
                 int positionInFrame = offset;
-                if (offset > 7)
+                if (offset >= CANFrameSize)
                 {
-                    int remainder = offset - 8;
-                    positionInFrame = remainder % 7;
-                    frameToFill = (remainder + (7 - positionInFrame)) / 7;
+                    int remainder = offset - CANFrameSize;
+                    positionInFrame = remainder % CANFrameTPDataAreaSize;
+                    frameToFill = (remainder + (CANFrameTPDataAreaSize - positionInFrame)) / CANFrameTPDataAreaSize;
                 }
 
                 if (frameToFill >= stack.NumFrames)
@@ -267,12 +267,12 @@ namespace IDEA.TestExecutive.Core.Factories
                 int bytesAvailableInFrame = frameToFill == 0 ? CANFrameSize : CANFrameTPDataAreaSize;
                 int countToCopy = positionInFrame + count > bytesAvailableInFrame ? bytesAvailableInFrame - positionInFrame : count;
 
-                if (offset > 7) ++positionInFrame;
+                if (offset >= CANFrameSize) ++positionInFrame;
 
                 Array.ConstrainedCopy(data, dataCopied, stack.Frames[frameToFill++].Data, positionInFrame, countToCopy);
 
                 dataCopied += countToCopy;
-                bytesAvailableInFrame = 7;
+                bytesAvailableInFrame = CANFrameTPDataAreaSize;
                 for (int fillFrm = frameToFill; dataCopied < count; fillFrm++)
                 {
                     countToCopy = count - dataCopied > bytesAvailableInFrame ? bytesAvailableInFrame : count - dataCopied;
