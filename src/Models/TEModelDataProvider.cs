@@ -100,21 +100,21 @@ namespace IDEA.TestExecutive.Core.Models
             //Load the table again for that specific model
             this._modelParametersTable = this.Context.LoadModelParameterwRow(newModel.Name);
 
-            this.IntializeModelData(newModel);
+            this.InitializeModelData(newModel);
         }
 
 
-        private void IntializeModelData(ITEReadableModel newModel)
+        private void InitializeModelData(ITEReadableModel newModel)
         {
-            var modelColumn = this._modelParametersTable.GetDataKeys().FirstOrDefault(key => key.Value.Equals(newModel.Name));
+            var modelKey = this._modelParametersTable.GetDataKeys().FirstOrDefault(key => key.Value.Equals(newModel.Name));
 
-            if(modelColumn is null)
+            if(modelKey is null)
             {
                 throw new InvalidOperationException($"Could not find any model parameter table row for the model '{newModel.Name}'.");
             }
 
 
-            this._columnModelRowDic = modelColumn.RowValues.ToDictionary(k => k.ColumnName);
+            this._columnModelRowDic = modelKey.RowValues.ToDictionary(k => k.ColumnName);
         }
     }
 }

@@ -55,7 +55,7 @@ namespace IDEA.TestExecutive.Core.Models
         }
 
 
-        protected override JsonTestRun GenerateTestRun(TestRun testRun, string model, FilteredStepResultCollection singlerunsData)
+        protected override JsonTestRun GenerateTestRun(TestRun testRun, string model, FilteredStepResultCollection stepResultsData)
         {
             if (testRun is null)
             {
@@ -67,12 +67,12 @@ namespace IDEA.TestExecutive.Core.Models
                 throw new ArgumentException($"'{nameof(model)}' cannot be null or whitespace", nameof(model));
             }
 
-            if (singlerunsData is null)
+            if (stepResultsData is null)
             {
-                throw new ArgumentNullException(nameof(singlerunsData));
+                throw new ArgumentNullException(nameof(stepResultsData));
             }
 
-            return new JsonTestRun(testRun, model, singlerunsData);
+            return new JsonTestRun(testRun, model, stepResultsData);
         }
     }
 }

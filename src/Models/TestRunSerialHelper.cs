@@ -4,12 +4,12 @@ using Serilog;
 
 namespace IDEA.TestExecutive.Core.Models
 {
-    public abstract class TestRunSerialHelper<TtestRun, TStepResult> : ITestRunSerialHelper<TtestRun> where TtestRun : SerializableTestRunBase<TStepResult> where TStepResult : SerializableStepResultBase
+    public abstract class TestRunSerialHelper<TTestRun, TStepResult> : ITestRunSerialHelper<TTestRun> where TTestRun : SerializableTestRunBase<TStepResult> where TStepResult : SerializableStepResultBase
     {
         #region Properties
         public abstract String FileExtension { get; }
 
-        public TtestRun SerializableTestRun { get; private set; }
+        public TTestRun SerializableTestRun { get; private set; }
         #endregion
 
 
@@ -19,14 +19,14 @@ namespace IDEA.TestExecutive.Core.Models
 
 
         #region Protected Methods
-        protected abstract TtestRun GenerateTestRun(TestRun testRun, String model, FilteredStepResultCollection singleRunsData);
+        protected abstract TTestRun GenerateTestRun(TestRun testRun, String model, FilteredStepResultCollection stepResultsData);
         #endregion
         public void CleanTestRunData()
         {
             this.SerializableTestRun = null;
         }
 
-        public Boolean LoadTestRunData(TtestRun testRunData)
+        public Boolean LoadTestRunData(TTestRun testRunData)
         {
             try
             {
@@ -47,16 +47,16 @@ namespace IDEA.TestExecutive.Core.Models
             }
         }
 
-        public Boolean LoadTestRunData(TestRun testRun, String model, FilteredStepResultCollection singleRunsData)
+        public Boolean LoadTestRunData(TestRun testRun, String model, FilteredStepResultCollection stepResultsData)
         {
             try
             {                
-                if (singleRunsData is null)
+                if (stepResultsData is null)
                 {
-                    throw new ArgumentNullException(nameof(singleRunsData));
+                    throw new ArgumentNullException(nameof(stepResultsData));
                 }
 
-                this.SerializableTestRun = this.GenerateTestRun(testRun, model, singleRunsData);
+                this.SerializableTestRun = this.GenerateTestRun(testRun, model, stepResultsData);
 
                 return true;
             }

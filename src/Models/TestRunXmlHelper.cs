@@ -56,7 +56,7 @@ namespace IDEA.TestExecutive.Core.Models
         }
 
 
-        protected override XmlTestRun GenerateTestRun(TestRun testRun, string model, FilteredStepResultCollection singlerunsData)
+        protected override XmlTestRun GenerateTestRun(TestRun testRun, string model, FilteredStepResultCollection stepResultsData)
         {
             if (testRun is null)
             {
@@ -68,13 +68,13 @@ namespace IDEA.TestExecutive.Core.Models
                 throw new ArgumentException($"'{nameof(model)}' cannot be null or whitespace", nameof(model));
             }
 
-            if (singlerunsData is null)
+            if (stepResultsData is null)
             {
-                throw new ArgumentNullException(nameof(singlerunsData));
+                throw new ArgumentNullException(nameof(stepResultsData));
             }
 
 
-            return new XmlTestRun(testRun, model, singlerunsData);
+            return new XmlTestRun(testRun, model, stepResultsData);
         }
     }
 }
