@@ -59,10 +59,10 @@ public static class AquariusPropsFactory
         string parameterName,
         bool? overrideState = null)
     {
-        var _object = paramList.GetStepParameter(parameterName);
-        int _index = GetIndex(_object);
+        var _parameter = paramList.GetStepParameter(parameterName);
+        int _index = GetIndex(_parameter);
 
-        var _type = EnumUtilities.ParseEnum<OutputType>(GetOutputType(_object));
+        var _type = EnumUtilities.ParseEnum<OutputType>(GetOutputType(_parameter));
 
         int _delay = GetDelay(paramList);
         bool _state = overrideState ?? GetState(paramList);
@@ -75,7 +75,7 @@ public static class AquariusPropsFactory
         int _address = GetAddress(paramList);
 
         if (_address > 15)
-            throw new ArgumentOutOfRangeException("address", $"Address can't be greater than {15}.");
+            throw new ArgumentOutOfRangeException("address", "Address can't be greater than 15.");
 
         return new AquariusOutputProperties()
         {
