@@ -40,14 +40,12 @@ public static class BroadRFactory
         var _txSettings = paramList.GetStepParameter(txParamName);
         var _rxSettings = paramList.GetStepParameter(rxParamName);
 
-        var _serverFrame = new DW_ServerFrame()
+        return new DW_ServerFrame()
         {
             TxData = CreateBroadRFrame(_txSettings),
             RxData = CreateBroadRFrame(_rxSettings),
             WaitResponse = true
         };
-
-        return _serverFrame;
     }
 
     #endregion

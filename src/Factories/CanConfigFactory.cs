@@ -66,7 +66,7 @@ public static class CanConfigFactory
         bool _useFD = paramList.GetStepParameterValueOrDefault<bool>("Is Harrier FD", false);
         int _baudrate = GetBaudrate(paramList, _useFD);
 
-        var _canConfig = new CanStackConfig()
+        return new CanStackConfig()
         {
             DelayACK_FC = false,       // Harrier - Hold responses (ACK and FC) until CAN interface is cleared.
             UseRTR = false,
@@ -80,8 +80,6 @@ public static class CanConfigFactory
             LegacyMFRX = GetMultiframeRx(paramList),
             SeparationTime = GetSeparationTime(paramList)
         };
-
-        return _canConfig;
     }
 
     /// <summary>

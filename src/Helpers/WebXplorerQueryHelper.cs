@@ -87,9 +87,8 @@ public class WebXplorerQueryHelper : IWebXplorerQueryHelper
         using (var _content = GenerateRequestContent(serialCode))
         {
             string _response = HttpRequestUtilities.SendRequest(_url, HttpMethod.Post, _content);
-            bool _result = GetResultFromResponse(_response);
 
-            return _result;
+            return GetResultFromResponse(_response);
         }
     }
 
@@ -111,9 +110,8 @@ public class WebXplorerQueryHelper : IWebXplorerQueryHelper
         using (var _content = GenerateRequestContent(serialCode))
         {
             string _response = await HttpRequestUtilities.SendRequestAsync(_url, HttpMethod.Post, _content);
-            bool _result = GetResultFromResponse(_response);
 
-            return _result;
+            return GetResultFromResponse(_response);
         }
     }
 

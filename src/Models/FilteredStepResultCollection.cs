@@ -13,7 +13,6 @@ public class FilteredStepResultCollection
     public FilteredStepResultCollection(List<StepResult> stepResults, StepResultType resultType = StepResultType.All)
     {
         ArgumentNullException.ThrowIfNull(stepResults);
-        ArgumentNullException.ThrowIfNull(stepResults);
         //
         this.ResultType = resultType;
         //

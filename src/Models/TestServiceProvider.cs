@@ -98,9 +98,7 @@ namespace IDEA.TestExecutive.Core.Models
 
             foundService = assignableServices[0];
 
-            var device = assignableServices[0].GetDeviceByNest(nest);
-
-            return device;
+            return foundService.GetDeviceByNest(nest);
         }
     }
 }

@@ -219,8 +219,7 @@ public class BarcodeService : IBarcodeService
         //Kanban master barcode bag part number validation:
         if (options.ChangeModelOnKanban)
         {
-            string explicitKanbanRegexPattern = options.KanbanRegexPatternName;
-            var kanbanRegexPattern = GetKanbanRegexPattern(barcodeSettings, explicitKanbanRegexPattern);
+            var kanbanRegexPattern = GetKanbanRegexPattern(barcodeSettings, options.KanbanRegexPatternName);
             var kanbanDecResult = RetrieveModelFromRead(_kanbanColumnName, kanbanRegexPattern, rawScan);
             if ((kanbanDecResult.BarcodeResult == BarcodeResult.ChangeModel) ||
                 (kanbanDecResult.BarcodeResult == BarcodeResult.ValidModel)) //Use a part number from Kanban
@@ -234,10 +233,8 @@ public class BarcodeService : IBarcodeService
         //Model change on PartNumber:
         if (options.ChangeModelOnPartNumber)
         {
-            string explicitRegexPattern = options.PartNumberRegexPatternName;
-            var regexPattern = GetPartNumberRegexPattern(barcodeSettings, explicitRegexPattern);
-            var partNumberDecResult = RetrieveModelFromRead(colName, regexPattern, rawScan);
-            return partNumberDecResult;
+            var regexPattern = GetPartNumberRegexPattern(barcodeSettings, options.PartNumberRegexPatternName);
+            return RetrieveModelFromRead(colName, regexPattern, rawScan);
         }
 
         return ScanResultFactory(BarcodeResult.InvalidModel , null, rawScan, partNumber!);
